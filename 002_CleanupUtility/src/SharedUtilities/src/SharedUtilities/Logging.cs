@@ -1,3 +1,4 @@
+using System.IO;
 using Microsoft.Deployment.WindowsInstaller;
 
 namespace Talvavan.InstallUtilities
@@ -24,5 +25,20 @@ namespace Talvavan.InstallUtilities
         public void WriteLine(string s) { session.Log(s); }
         public void WriteLine(string s, params object[] items) { session.Log(s, items); }
         public void Close() { }
+    }
+
+    public class TextLogger : ILogger
+    {
+        private TextWriter writer = null;
+        public TextLogger(TextWriter writer)
+        {
+            this.writer = writer;
+        }
+
+        public void Write(string s) { writer.Write(s); }
+        public void Write(string s, params object[] items) { writer.Write(s, items); }
+        public void WriteLine(string s) { writer.WriteLine(s); }
+        public void WriteLine(string s, params object[] items) { writer.WriteLine(s, items); }
+        public void Close() { writer.Close(); }
     }
 }
