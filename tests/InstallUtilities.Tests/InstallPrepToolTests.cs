@@ -96,8 +96,7 @@ namespace Talvavan.InstallUtilities.Tests
                 Assert.Contains("1 changes were made, a reboot is required", w.Output);
                 var entry = w.Values("HKLM\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\RunOnce").Single();
                 Assert.EndsWith("athr", entry.Key);
-                Assert.Contains("cmd.exe /c del ", entry.Value);
-                Assert.EndsWith("athr.sys", entry.Value);
+                Assert.Equal(w.PathOf("%WINDIR%\\system32\\cmd.exe") + " /c del \"" + Driver(w, "athr.sys") + "\"", entry.Value);
             }
         }
     }

@@ -47,7 +47,8 @@ namespace Talvavan.InstallUtilities
                     {
                         // If the files are locked we will need to remove it upon reboot
                         log.WriteLine("\t\tDelete failed creating RunOnce entry");
-                        string toExecute = Path.GetFullPath(String.Format("{0}\\{1}\\cmd.exe /c del {2}",Environment.GetEnvironmentVariable("WINDIR"), (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess) ? "sysnative" : "system32", f.Name));
+                        // Windows runs it as a 64-bit process, which has no sysnative folder
+                        string toExecute = String.Format("{0}\\system32\\cmd.exe /c del \"{1}\"",Environment.GetEnvironmentVariable("WINDIR"), f.FullName.Replace("\\sysnative\\", "\\system32\\"));
                         string keyName = String.Format("delete_{0}", Path.GetFileNameWithoutExtension(f.Name));
                         log.WriteLine(String.Format("\t\tCreating key '{0}' value '{1}'", keyName, toExecute));
                         RunOnceEntry.CreateRunOnceEntry(keyName, toExecute);
