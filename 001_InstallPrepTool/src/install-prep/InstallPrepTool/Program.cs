@@ -31,8 +31,7 @@ namespace InstallPrepTool
 
       static int Main(string[] args)
       {
-         string[] parametersToRun = args;
-         foreach (string arg in parametersToRun)
+         foreach (string arg in args)
          {
             if (arg == null)
                continue;
@@ -41,12 +40,12 @@ namespace InstallPrepTool
             {
                // Tracefile name is from inside trimmed string, after the =
                string[] splarg = new String[] { LOG_ARG };
-               int locationOfFirstTemplates = trimmed.IndexOf("=")+1;
-               int locationOfLastSlashMinus4 = trimmed.LastIndexOf("\\") - 4;
+               int logPathStart = trimmed.IndexOf("=")+1;
+               int logDirLength = trimmed.LastIndexOf("\\") - LOG_ARG.Length;
                // Create non-existing directories in log path
-               if (locationOfFirstTemplates > 0 && locationOfLastSlashMinus4 > 0)
+               if (logPathStart > 0 && logDirLength > 0)
                {
-                  string trimmedDirs = trimmed.Substring(locationOfFirstTemplates, locationOfLastSlashMinus4);
+                  string trimmedDirs = trimmed.Substring(logPathStart, logDirLength);
                   if (!Directory.Exists(trimmedDirs))
                   {
                      Directory.CreateDirectory(trimmedDirs);
@@ -78,7 +77,7 @@ namespace InstallPrepTool
             if (localMachineSubkey.GetValueNames().Contains(IS_INSTALLED_DISPLAY_NAME))
             {
                string displayName = String.Format("{0}", localMachineSubkey.GetValue(IS_INSTALLED_DISPLAY_NAME));
-               Console.WriteLine("DisplayName: {0}", (object)displayName);
+               Console.WriteLine("DisplayName: {0}", displayName);
                if (sortedDisplayNamesToCheck.Contains(displayName))
                {
                   Console.WriteLine("Detected \"{0}\" is installed. Cleanup will not be performed", displayName);
@@ -90,28 +89,28 @@ namespace InstallPrepTool
          TextLogger consoleLogger = new TextLogger(Console.Out);
          int changeCount = 0;
          changeCount += Cleaner11AC.Clean(consoleLogger); 
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += FilterDriverCleaner.RemoveFilterDriverFromCache(consoleLogger); 
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += JupiterCleaner.CleanJupiter(consoleLogger); 
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += KillerNetworkManagerServiceCleaner.CleanKillerNetworkManagerService(consoleLogger); 
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += LOM8161Cleaner.CleanLOM8161(consoleLogger); 
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += RemoveDirectory.CleanKillerData(consoleLogger);
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
          changeCount += L1CCleaner.L1CClean(consoleLogger);
-         Console.WriteLine("ChangeCount is now: {0}", (object)changeCount);
+         Console.WriteLine("ChangeCount is now: {0}", changeCount);
 
          if (changeCount > 0)
          {
-            Console.WriteLine("{0} changes were made, a reboot is required", (object)changeCount);
+            Console.WriteLine("{0} changes were made, a reboot is required", changeCount);
             return RETURN_REBOOT_REQUIRED;
          }
          else
          {
-            Console.WriteLine("{0} changes were made, no reboot is required", (object)changeCount);
+            Console.WriteLine("{0} changes were made, no reboot is required", changeCount);
             return RETURN_NO_ERROR;
          }
       }
