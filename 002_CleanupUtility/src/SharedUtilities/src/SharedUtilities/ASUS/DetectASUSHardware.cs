@@ -14,27 +14,27 @@ namespace Talvavan.InstallUtilities
         public static bool isASUSHardware(ILogger log)
         {
             // http://stackoverflow.com/questions/1302119/detect-32bit-or-64bit-application
-            log.WriteLine("Opening Hive \"{0}\" path \"{1}\"", RegistryHive.LocalMachine.ToString(), SearchRoot);
+            log.WriteLine("Opening Hive \"{0}\" path \"{1}\"", hive.ToString(), SearchRoot);
             // http://stackoverflow.com/questions/3625057/accesing-64-bits-registry-from-within-win32-application
-            RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
+            RegistryKey hklm = RegistryKey.OpenBaseKey(hive, registryView);
 
-            RegistryKey bk1 = hklm.OpenSubKey(SearchRoot);
-            if (bk1 == null)
+            RegistryKey oemInformation = hklm.OpenSubKey(SearchRoot);
+            if (oemInformation == null)
             {
                 log.WriteLine("Key not present");
                 return false;
             }
 
-            string rc = bk1.GetValue(value, "").ToString();
-            if (rc == null)
+            string manufacturer = oemInformation.GetValue(value, "").ToString();
+            if (manufacturer == null)
             {
                 log.WriteLine("\"{0}\" is null", value);
                 return false;
             }
             else
             {
-                log.WriteLine("Read \"{0}\" \"{1}\"", value, rc);
-                bool result = rc.ToLower().Contains(ASUS);
+                log.WriteLine("Read \"{0}\" \"{1}\"", value, manufacturer);
+                bool result = manufacturer.ToLower().Contains(ASUS);
                 log.WriteLine("Returning {0}", result);
                 return result;
             }
