@@ -52,8 +52,8 @@ namespace Talvavan.InstallUtilities
             log.WriteLine("");
 
             log.WriteLine("\tOpening hive {0}", hive.ToString());
-            RegistryKey LocalMachine = RegistryKey.OpenBaseKey(hive, registryView);
-            if (LocalMachine == null)
+            RegistryKey hiveKey = RegistryKey.OpenBaseKey(hive, registryView);
+            if (hiveKey == null)
             {
                 log.WriteLine("An Error occurred opening the hive");
                 return;
@@ -61,7 +61,7 @@ namespace Talvavan.InstallUtilities
             log.WriteLine("\tOpening path {0}", SearchRoot);
 
             // Open the key that contains the subkeys we need to search for
-            RegistryKey searchRoot = LocalMachine.OpenSubKey(SearchRoot, true);
+            RegistryKey searchRoot = hiveKey.OpenSubKey(SearchRoot, true);
             if (searchRoot == null)
             {
                 log.WriteLine("\tSearchRoot does not appear to exist, returning");

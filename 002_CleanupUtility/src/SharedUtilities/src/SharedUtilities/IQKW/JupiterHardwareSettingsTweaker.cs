@@ -8,7 +8,7 @@ namespace Talvavan.InstallUtilities
         public static void ExecuteTweak(ILogger log)
         {
             // Generic settings for all tweaks
-            RegistryHive rootSearch = RegistryHive.LocalMachine;
+            RegistryHive hive = RegistryHive.LocalMachine;
             string searchRoot = "SYSTEM\\CurrentControlSet\\Control\\Class\\{4d36e972-e325-11ce-bfc1-08002be10318}";
 
             List<KeyValuePair<string, string>> KeysToCheck = new List<KeyValuePair<string, string>>();
@@ -20,7 +20,7 @@ namespace Talvavan.InstallUtilities
             List<KeyValuePair<string, string>> KeysToAdd = new List<KeyValuePair<string, string>>();
             KeysToAdd.Add(new KeyValuePair<string, string>("gpioLedCustom", "3"));
 
-            HardwareSettingsTweaker hst = new HardwareSettingsTweaker(KeysToAdd, KeysToRemove, searchRoot, rootSearch,KeysToCheck);
+            HardwareSettingsTweaker hst = new HardwareSettingsTweaker(KeysToAdd, KeysToRemove, searchRoot, hive,KeysToCheck);
             hst.ExecuteTweak(log);
         }
     }
