@@ -1,5 +1,4 @@
 using System.IO;
-using Talvavan.InstallUtilities;
 
 namespace Talvavan.InstallUtilities
 {

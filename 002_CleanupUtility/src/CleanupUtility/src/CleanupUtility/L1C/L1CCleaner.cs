@@ -19,10 +19,10 @@ namespace Talvavan.InstallUtilities
             foreach (string s in RegistryKeys)
             {
                 log.WriteLine(String.Format("\tProcessing Key {0}", s));
-                if (s.StartsWith("HKEY_LOCAL_MACHINE\\"))
+                if (s.StartsWith(HardwareCleaner.HKEY_LOCAL_MACHINE))
                 {
                     // Strip off the appendix portion
-                    string key = s.Substring("HKEY_LOCAL_MACHINE\\".Length);
+                    string key = s.Substring(HardwareCleaner.HKEY_LOCAL_MACHINE.Length);
                     log.WriteLine(String.Format("\t\tKey is {0}", key));
 
                     // Open the hive for the base service
