@@ -33,18 +33,18 @@ namespace Talvavan.InstallUtilities
         /// <param name="pattern">File pattern to find files for</param>
         /// <param name="so">Search type to use to populate the list (i.e. limit to top or not)</param>
         /// <returns></returns>
-        public static HardwareDriver[] detectHardware (string root, string pattern, System.IO.SearchOption so)
+        public static HardwareDriver[] detectHardware (string root, string pattern, SearchOption so)
         {
             List<HardwareDriver> rc = new List<HardwareDriver>();
             var di = new DirectoryInfo(root);
             foreach (var fi in di.GetFiles(pattern, so))
             {
-                HardwareDriver hwc = new HardwareDriver();
-                hwc._FileName = fi;
+                HardwareDriver driver = new HardwareDriver();
+                driver._FileName = fi;
                 StreamReader sr = new StreamReader(fi.FullName);
-                hwc._contents = sr.ReadToEnd();
+                driver._contents = sr.ReadToEnd();
                 sr.Close();
-                rc.Add(hwc);
+                rc.Add(driver);
             }
 
             return rc.ToArray();

@@ -16,7 +16,7 @@ namespace Talvavan.InstallUtilities
         public static int Clean(ILogger log)
         {
             log.WriteLine("Starting Clean11AC");
-            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<System.IO.FileInfo>(files), RegistryKeys);
+            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<FileInfo>(files), RegistryKeys);
             int rc = hc.Clean(log);
             log.WriteLine("Completed Clean11AC");
             return rc;

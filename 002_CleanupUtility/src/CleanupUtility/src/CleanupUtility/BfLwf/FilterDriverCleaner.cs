@@ -19,7 +19,7 @@ namespace Talvavan.InstallUtilities
             // Delete the hardware
             int rc = 0;
             log.WriteLine("Starting RemoveFilterDriverFromCache");
-            HardwareDriver[] drivers = HardwareDriver.detectHardware(Path.GetFullPath(String.Format("{0}\\inf",Environment.GetEnvironmentVariable("WINDIR"))), "oem*.inf", System.IO.SearchOption.TopDirectoryOnly);
+            HardwareDriver[] drivers = HardwareDriver.detectHardware(Path.GetFullPath(String.Format("{0}\\inf",Environment.GetEnvironmentVariable("WINDIR"))), "oem*.inf", SearchOption.TopDirectoryOnly);
             log.WriteLine("Parsing Complete");
             foreach (HardwareDriver driver in drivers)
             {
@@ -33,7 +33,7 @@ namespace Talvavan.InstallUtilities
 
             // Remove the files and registry keys
 
-            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<System.IO.FileInfo>(files), RegistryKeys);
+            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<FileInfo>(files), RegistryKeys);
             rc += hc.Clean(log);
 
             log.WriteLine("Completed RemoveFilterDriverFromCache");

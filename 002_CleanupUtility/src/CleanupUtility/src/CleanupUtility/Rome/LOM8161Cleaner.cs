@@ -16,11 +16,11 @@ namespace Talvavan.InstallUtilities
         public static int CleanLOM8161(ILogger log)
         {
             log.WriteLine("Starting CleanLOM8161");
-            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<System.IO.FileInfo>(files), RegistryKeys);
+            HardwareCleaner hc = new HardwareCleaner(new System.Collections.Generic.List<FileInfo>(files), RegistryKeys);
             int rc = hc.Clean(log);
             log.WriteLine("Completed CleanLOM8161");
 
-            HardwareDriver[] drivers = HardwareDriver.detectHardware(Path.GetFullPath(String.Format("{0}\\inf", Environment.GetEnvironmentVariable("WINDIR"))), "oem*.inf", System.IO.SearchOption.TopDirectoryOnly);
+            HardwareDriver[] drivers = HardwareDriver.detectHardware(Path.GetFullPath(String.Format("{0}\\inf", Environment.GetEnvironmentVariable("WINDIR"))), "oem*.inf", SearchOption.TopDirectoryOnly);
             log.WriteLine("Parsing Complete: drivers = " + drivers.Count());
             foreach (HardwareDriver driver in drivers)
             {
